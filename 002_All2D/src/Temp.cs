@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI.Extensions;
+
+/// <summary>
+/// Both callbacks are empty, so this component has no effect.
+/// </summary>
+public class Temp : MonoBehaviour {
+	
+	// Use this for initialization
+	void Start () {
+
+	}
+
+	// Update is called once per frame
+	void Update () {
+	}
+}
