@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using All2D;
 using System.Collections.Generic;
 using UnityEngine.Events;
-using SimpleJSON;
 
 /// <summary>
 /// Screen for building custom patterns: each pattern is a title plus an ordered list of behaviours,

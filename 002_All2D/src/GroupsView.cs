@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using All2D;
 using System.Collections.Generic;
 using UnityEngine.Events;
-using SimpleJSON;
 
 /// <summary>
 /// Screen for groups saved as JSON under the "Groups" PlayerPrefs key.

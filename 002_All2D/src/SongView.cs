@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
-using LibBluetooth;
-using UnityEngine.Networking;
+using static LibBluetooth;
 using All2D;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using UnityEngine.UI.Extensions;
-using LibBluetooth;
-using Crosstales.FB;
+using static LibBluetooth;
 
 public class SongsList : MonoBehaviour {
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI.Extensions;
 
 /// <summary>
 /// Both callbacks are empty, so this component has no effect.

@@ -17,6 +17,11 @@ public class TutorialView : All2DView {
 	public Text faqText;
 	public Text aboutText;
 	All2DView l;
+	// The tutorial shows at start only until it has been shown once.
+	void Awake () {
+		if (PlayerPrefs.GetInt ("FirstEverOpen", 0) == 1)
+			gameObject.SetActive (false);
+	}
 	// Use this for initialization
 	void Start () {
 		// The first step counts as showing, so the first GoToStep hides it.

@@ -53,6 +53,40 @@ namespace All2D
 		SHOW_BOTH = 2,
 		OPEN_URL = 3
 	}
+
+	/// <summary>
+	/// Base of every screen: texts go through _, views are made from the layouts in Views/ and placed under
+	/// their parent, and Delete removes the view.
+	/// </summary>
+	public class All2DView : MonoBehaviour
+	{
+		public virtual void Start () {
+		}
+
+		public virtual void Update () {
+		}
+
+		public virtual void OnBackAction () {
+		}
+
+		/// <summary>
+		/// The key is the default wording; no translations ship, so it is returned as it is.
+		/// </summary>
+		public string _ (string key) {
+			return key;
+		}
+
+		public void Delete () {
+			Destroy (gameObject);
+		}
+
+		public All2DView CreateView (string name, All2DView parent, bool keepParent = true) {
+			GameObject view = (GameObject) Instantiate (Resources.Load ("Views/" + name));
+			view.name = name;
+			view.transform.SetParent (parent.transform, false);
+			return view.GetComponent<All2DView> ();
+		}
+	}
 }
 
 
