@@ -106,10 +106,10 @@ namespace UnityEngine
             {
                 var components = new List<(Component, List<(string, string)>, Node)>();
                 made = nodes.Select(n => Create(n, components)).ToList();
-                if (rename != null) made[0].name = rename;
                 foreach (var (component, fields, node) in components)
                     foreach (var (key, value) in fields)
                         Assign(component, key, value, made, node);
+                if (rename != null) made[0].name = rename;
             }
             finally { if (outer) Engine.building = false; }
             if (outer) foreach (GameObject g in made) Engine.Activate(g);

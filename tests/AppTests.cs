@@ -1,0 +1,44 @@
+using Xunit;
+
+/// <summary>
+/// The access-code gate (LoginView) and the inbox feed (NotificationManager), through the player.
+/// </summary>
+public class AppTests
+{
+    [Fact]
+    public void WrongCodeShowsTheBannerAndKeepsTheGate()
+    {
+        string screen = PlayerRun.Run("type LoginView/Input abcd\ntap LoginView/Continue\nwait 1\nscreen Canvas");
+        Assert.Contains("Text \"Wrong password\"", screen);
+        Assert.Contains("  LoginView", screen);
+        Assert.DoesNotContain("device registered", screen);
+    }
+
+    [Fact]
+    public void AcceptedCodeInAnyCaseRegistersAndSkipsTheGateAndTutorialLater()
+    {
+        string prefs = PlayerRun.NewPrefs();
+        string first = PlayerRun.Run("screen Canvas\ntype LoginView/Input NiEk\ntap LoginView/Continue\nscreen Canvas", prefs);
+        Assert.Contains("device registered: store=Retailer D", first);
+        Assert.Contains("  TutorialView", first);
+        Assert.Equal(2, first.Split("  LoginView").Length);
+
+        string second = PlayerRun.Run("screen Canvas", prefs);
+        Assert.DoesNotContain("LoginView", second);
+        Assert.DoesNotContain("TutorialView", second);
+        Assert.Contains("Count \"0  lights connected\"", second);
+    }
+
+    [Fact]
+    public void InboxKeepsMessagesDeliveredOnlyAfterTheGate()
+    {
+        string prefs = PlayerRun.NewPrefs();
+        PlayerRun.Run("notify Before the code\ntype LoginView/Input ahyi\ntap LoginView/Continue\nnotify Lights sale", prefs);
+        PlayerRun.Run("notify Second start", prefs);
+
+        string inbox = PlayerRun.Run("tap MenuView/Inbox\nscreen InboxView", prefs);
+        Assert.Contains("\"Lights sale\"", inbox);
+        Assert.Contains("\"Second start\"", inbox);
+        Assert.DoesNotContain("Before the code", inbox);
+    }
+}
