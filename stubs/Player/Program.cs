@@ -92,13 +92,13 @@ public static class Program
         }
     }
 
-    /// <summary>A path of object names from a scene root, or from the first object of that name anywhere.</summary>
+    /// <summary>A path of object names from a scene root, or from the object of that name drawn on top (the last active one).</summary>
     static GameObject Find(string path)
     {
         string first = path.Split('/')[0];
         List<GameObject> all = Engine.All().ToList();
         GameObject start = all.FirstOrDefault(g => g.transform.parent == null && g.name == first)
-            ?? all.Where(g => g.name == first).OrderBy(g => g.activeInHierarchy ? 0 : 1).FirstOrDefault()
+            ?? all.LastOrDefault(g => g.name == first && g.activeInHierarchy) ?? all.FirstOrDefault(g => g.name == first)
             ?? throw new Exception("no object " + path);
         return Layout.Find(path, new[] { start });
     }
