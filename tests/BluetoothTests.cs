@@ -57,15 +57,15 @@ public class BluetoothTests
     }
 
     [Fact]
-    public void AllLightsGoOffAndOn()
+    public void AllLightsConnectsEveryTappedOffLightThenGoesOff()
     {
-        string all = "tap " + Panel + "/TabLights/AllLights\n";
-        string run = PlayerRun.Run(Two + "wait 6\n" + all + all + "wait 2.4\n" + Count + all + "wait 2\n" + Count +
-            "screen " + Panel + "/TabLights/AllLights");
-        int off = run.IndexOf(Counted(0));
-        Assert.True(off >= 0);
-        Assert.Contains(Counted(2), run.Substring(off));
-        Assert.EndsWith("Label \"All lights\"\n  On\n", run);
+        string all = "tap " + Panel + "/TabLights/AllLights\n", rowsOff = "tap " + Rows + "/0/Check\ntap " + Rows + "/1/Check\n";
+        string run = PlayerRun.Run(Two + "wait 7\n" + rowsOff + "wait 2\n" + all + "wait 2\n" + Count +
+            "screen " + Panel + "/TabLights/AllLights\n" + all + "wait 2.4\n" + Count);
+        string[] parts = run.Split("Count ");
+        Assert.StartsWith("\"2  lights", parts[1]);
+        Assert.Contains("Label \"All lights\"\n  On\n", parts[1]);
+        Assert.StartsWith("\"0  lights", parts[2]);
     }
 
     [Fact]
@@ -151,7 +151,7 @@ public class BluetoothTests
     [Fact]
     public void OnlyNamesWithThePrefixAreTakenAsLights()
     {
-        string run = PlayerRun.Run("light isparkle-3 aa:bb:cc:00:00:03\nlight My iSparkle aa:bb:cc:00:00:04\nwait 7\n" +
+        string run = PlayerRun.Run("light isparkle-3 aa:bb:cc:00:00:03\nlight My-iSparkle aa:bb:cc:00:00:04\nwait 7\n" +
             "tap " + Panel + "/TabLights/AllLights\nwait 1\ntap Canvas/ViewManager/MenuView/Patterns\nwait 1\nscreen " + Rows + "\n" + Count);
         Assert.DoesNotContain(" <- ", run);
         Assert.DoesNotContain("LightItem_new", run);

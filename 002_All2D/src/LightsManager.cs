@@ -259,12 +259,12 @@ public class LightsManager : MonoBehaviour {
 
     lightsConnected.text = connected.Count.ToString() + "  " + l._("lights connected");
 
-    // Counts down the gap set in handleQueue. It is clamped back to 0 after a call so it cannot
+    // Counts down the gap set in handleQueue. It is clamped back to 0 before a call so it cannot
     // drift far negative and let a burst of attempts through.
     lastConnectionTry -= Time.deltaTime;
     if (lastConnectionTry <= 0) {
-      handleQueue();
       lastConnectionTry = 0;
+      handleQueue();
     }
 
   }

@@ -63,6 +63,7 @@ public static class Program
                 input.onEndEdit.Invoke(input.text);
                 break;
             case "slide":
+                if (!Find(parts[0]).activeInHierarchy) throw new Exception(parts[0] + " is hidden");
                 Find(parts[0]).GetComponent<Slider>().value = float.Parse(parts[1], CultureInfo.InvariantCulture);
                 Find(parts[0]).GetComponent<EventTrigger>()?.endDrag.Invoke();
                 break;
