@@ -134,17 +134,17 @@ public class BluetoothTests
     }
 
     [Fact]
-    public void TimersAreSentStoredAndShownAgainOnReopen()
+    public void TimersAreSentAndStoredAcrossARestart()
     {
-        string popup = "DeviceView/TimerPopup/";
+        string popup = "DeviceView/TimerPopup/", prefs = PlayerRun.NewPrefs();
         string run = PlayerRun.Run("light iSparkle-1 aa:bb:cc:00:00:01\nwait 7\ntap Canvas/ViewManager/MenuView/Patterns\nwait 1\n" +
             "tap DeviceView/Timer\ntap " + popup + "Timer1/OnHours\ntap " + popup + "HoursPicker/H07\n" +
             "tap " + popup + "Timer1/OnMinutes\ntap " + popup + "MinutesPicker/M15\ntap " + popup + "Timer1/OffHours\n" +
-            "tap " + popup + "HoursPicker/H22\ntap " + popup + "Timer2/Active\ntap " + popup + "Save\nwait 1\n" +
-            "tap DeviceView/Back\ntap Canvas/ViewManager/MenuView/Patterns\nwait 1\ntap DeviceView/Timer\nscreen " + popup + "Timer1");
+            "tap " + popup + "HoursPicker/H22\ntap " + popup + "Timer2/Active\ntap " + popup + "Save\nwait 1", prefs);
         string[] writes = Writes(run, "aa:bb:cc:00:00:01");
+        run = PlayerRun.Run("tap Canvas/ViewManager/MenuView/Patterns\nwait 1\ntap DeviceView/Timer\nscreen " + popup + "Timer1", prefs);
         Assert.Matches("^03TM1" + DateTime.Now.Year + @"\d{10}$", writes[3]);
-        Assert.Equal(new[] { "04SP107152200", "05SP300000000", "06SP400000000", "07PT1111001010010" }, writes.Skip(4).Take(4));
+        Assert.Equal(new[] { "04SP107152200", "05SP300000000", "06SP400000000" }, writes.Skip(4));
         Assert.Contains("OnHours [button]\n    Text \"07\"\n  OnMinutes [button]\n    Text \"15\"\n  OffHours [button]\n    Text \"22\"", run);
     }
 
