@@ -108,9 +108,14 @@ public class SoundTests
     }
 
     [Fact]
-    public void AppSongOpensSongView()
+    public void AppSongPlaysInPlaceKeepsLibrarySongsOpenableAndOpensSongView()
     {
-        string output = PlayerRun.Run(OpenMusic + "tap MusicView/Songs/AppSong1/Title\nwait 0.2\nscreen SongView");
+        string music = MusicFolder(), prefs = PlayerRun.NewPrefs();
+        string output = PlayerRun.Run(OpenMusic + AddTwoSongs + "tap MusicView/Songs/AppSong1/Play\nscreen MusicView/Songs/AppSong1\n"
+            + "tap MusicView/Songs/3/Open\nwait 0.2\nscreen SongView/Title\ntap SongView/Back\n"
+            + "tap MusicView/Songs/AppSong1/Title\nwait 0.2\nscreen SongView", prefs, music);
+        Assert.Contains("AppSong1\n  Title \"AppSong1\" [button]\n  Art\n  Pause [button]\n", output);
+        Assert.Contains("Title \"<b>Loud Quiet</b>\"", output);
         Assert.Contains("Title \"<b>AppSong1</b>\"", output);
         Assert.Contains("    Pause", output);
     }

@@ -111,7 +111,7 @@ public class MusicView : All2D.All2DView
 	private void pauseAll ()
 	{
 		foreach (Transform child in layout) {
-            if (child.GetComponent<MusicItem>()!=null)
+            if (child.GetComponent<MusicItem>()!=null && child.GetComponent<AudioSource>()!=null)
             {
                
                 child.transform.GetChild (2).gameObject.SetActive (true);
