@@ -31,7 +31,6 @@ namespace UnityEngine
         public int samples { get { return frames; } }
         public int frequency { get { return rate; } }
         public int channels { get { return channelCount; } }
-        public float length { get { return rate == 0 ? 0 : (float)frames / rate; } }
 
         /// <summary>
         /// Fills data with interleaved samples from frame offsetSamples on; as in Unity, a read past the end wraps to
@@ -130,13 +129,11 @@ namespace UnityEngine
 
     /// <summary>
     /// Plays a clip on the simulated clock: timeSamples advances with Time.timeAsDouble while playing, and playing
-    /// stops (back to sample 0) at the clip's end unless loop is set.
+    /// stops (back to sample 0) at the clip's end.
     /// </summary>
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
-        public bool loop, mute, playOnAwake;
 
         bool playing;
         int position;       // frame where playing started, or where it stands when not playing
@@ -144,23 +141,7 @@ namespace UnityEngine
 
         public bool isPlaying { get { Advance(); return playing; } }
 
-        public int timeSamples
-        {
-            get { Advance(); return playing ? Current() : position; }
-            set
-            {
-                Advance();
-                int frames = clip == null ? 0 : clip.samples;
-                position = Math.Max(0, Math.Min(value, Math.Max(0, frames - 1)));
-                startedAt = Time.timeAsDouble;
-            }
-        }
-
-        public float time
-        {
-            get { return clip == null || clip.frequency == 0 ? 0 : (float)timeSamples / clip.frequency; }
-            set { if (clip != null) timeSamples = (int)(value * clip.frequency); }
-        }
+        public int timeSamples { get { Advance(); return playing ? Current() : position; } }
 
         /// <summary>Plays from the current position (where Pause left it, or 0); a playing source starts over.</summary>
         public void Play()
@@ -181,8 +162,6 @@ namespace UnityEngine
             playing = false;
         }
 
-        public void UnPause() { if (!playing && clip != null && position > 0) Play(); }
-
         public void Stop()
         {
             playing = false;
@@ -192,7 +171,7 @@ namespace UnityEngine
         int Current()
         {
             long frames = position + (long)Math.Floor((Time.timeAsDouble - startedAt) * clip.frequency + 1e-6);
-            return (int)(loop ? frames % clip.samples : Math.Min(frames, clip.samples));
+            return (int)Math.Min(frames, clip.samples);
         }
 
         /// <summary>Ends play at the clip's end, or when the clip, the component or its object went away.</summary>
@@ -200,13 +179,13 @@ namespace UnityEngine
         {
             if (!playing) return;
             if (clip == null || clip.samples == 0 || !isActiveAndEnabled) { Stop(); return; }
-            if (!loop && Current() >= clip.samples) Stop();
+            if (Current() >= clip.samples) Stop();
         }
     }
 
     /// <summary>Unity's old download class, for file:// addresses: the file is read at once (a coroutine's yield
     /// on it resumes on the next frame). GetAudioClip decodes WAV and MP3.</summary>
-    public class WWW : IDisposable
+    public class WWW
     {
         public readonly string url;
         public readonly string error;
@@ -221,16 +200,9 @@ namespace UnityEngine
             if (!File.Exists(file)) error = "Couldn't open file " + file;
         }
 
-        public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
-        public byte[] bytes { get { return error == null ? File.ReadAllBytes(file) : new byte[0]; } }
-        public string text { get { return error == null ? File.ReadAllText(file) : ""; } }
-
         /// <summary>The decoded clip; a file that cannot be read or decoded gives an empty clip (error logged), as
         /// Unity gives a clip that does not play.</summary>
-        public AudioClip GetAudioClip() { return GetAudioClip(false, false); }
-        public AudioClip GetAudioClip(bool threeD) { return GetAudioClip(threeD, false); }
-        public AudioClip GetAudioClip(bool threeD, bool stream)
+        public AudioClip GetAudioClip()
         {
             if (error == null)
             {
@@ -240,8 +212,6 @@ namespace UnityEngine
             else Debug.LogError(error);
             return new AudioClip { name = Path.GetFileNameWithoutExtension(file ?? url ?? "") };
         }
-
-        public void Dispose() { }
     }
 
     /// <summary>
@@ -259,8 +229,6 @@ namespace UnityEngine
         static Microphone() { Engine.Reset += () => recording = null; }
 
         public static string[] devices { get { return new[] { DeviceName }; } }
-
-        public static bool IsRecording(string device) { return recording != null && Known(device) && Position() < recording.clip.samples; }
 
         public static AudioClip Start(string device, bool loop, int lengthSec, int frequency)
         {

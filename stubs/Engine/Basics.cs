@@ -57,11 +57,8 @@ namespace UnityEngine
             return Values.TryGetValue(key, out JsonNode v) && v is JsonValue n && n.TryGetValue(out int i) ? i : defaultValue;
         }
         public static void SetInt(string key, int value) { Set(key, JsonValue.Create(value)); }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
-        public static void Save(bool unused = true) { Save(); }
-        internal static void Forget() { values = null; }
     }
 
     public static class JsonUtility

@@ -172,8 +172,6 @@ namespace UnityEngine
             return co;
         }
 
-        public static void StopCoroutines(MonoBehaviour owner) { coroutines.RemoveAll(c => c.owner == (object)owner); }
-
         static void Resume(Func<Coroutine, bool> ready)
         {
             foreach (Coroutine co in coroutines.ToList())
@@ -206,8 +204,6 @@ namespace UnityEngine
         {
             repeats.Add(new Repeat { owner = owner, method = method, next = time + delay, rate = rate });
         }
-
-        public static void CancelInvoke(MonoBehaviour owner) { repeats.RemoveAll(r => r.owner == (object)owner); }
 
         public static void Destroy(Object o)
         {
@@ -267,9 +263,7 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get { return Engine.FrameTime; } }
-        public static float time { get { return (float)Engine.time; } }
         public static double timeAsDouble { get { return Engine.time; } }
-        public static int frameCount { get { return Engine.frameCount; } }
     }
 
     /// <summary>Unity's native message bridge: plugins answer scripts by object name and method name.</summary>

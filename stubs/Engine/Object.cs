@@ -112,8 +112,6 @@ namespace UnityEngine
         public override string name { get { return go == null ? base.name : go.name; } set { if (go == null) base.name = value; else go.name = value; } }
         public string tag { get { return go.tag; } set { go.tag = value; } }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
-        public void SendMessage(string methodName, object value = null) { go.SendMessage(methodName, value); }
 
         internal bool awoken, started;
     }
@@ -139,9 +137,7 @@ namespace UnityEngine
     {
         public static void print(object message) { Debug.Log(message); }
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.InvokeRepeating(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Engine.CancelInvoke(this); }
     }
 
     public class Transform : Component, IEnumerable
