@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 /// <summary>
@@ -30,15 +31,17 @@ public class AppTests
     }
 
     [Fact]
-    public void InboxKeepsMessagesDeliveredOnlyAfterTheGate()
+    public void InboxShowsTheWelcomeThenTheMessagesDeliveredAfterTheGate()
     {
         string prefs = PlayerRun.NewPrefs();
         PlayerRun.Run("notify Before the code\ntype LoginView/Input ahyi\ntap LoginView/Continue\nnotify Lights sale", prefs);
         PlayerRun.Run("notify Second start", prefs);
 
-        string inbox = PlayerRun.Run("tap MenuView/Inbox\nscreen InboxView", prefs);
-        Assert.Contains("\"Lights sale\"", inbox);
-        Assert.Contains("\"Second start\"", inbox);
-        Assert.DoesNotContain("Before the code", inbox);
+        string inbox = PlayerRun.Run("tap MenuView/Inbox\nscreen InboxView/Layout", prefs);
+        string[] rows = inbox.Split('\n').Where(l => l.StartsWith("    Message ")).ToArray();
+        Assert.Equal(3, rows.Length);
+        Assert.StartsWith("    Message \"Welcome to iSparkle™!", rows[0]);
+        Assert.Equal("    Message \"Lights sale\"", rows[1]);
+        Assert.Equal("    Message \"Second start\"", rows[2]);
     }
 }

@@ -106,21 +106,6 @@ public class ViewsTests
     }
 
     [Fact]
-    public void InboxShowsTheWelcomeFirstThenAMessageDeliveredAfterTheCodeIsAccepted()
-    {
-        string output = PlayerRun.Run(
-            "type LoginView/Input ahyi\ntap LoginView/Continue\n" +
-            "notify Tree lights are on sale\nwait 0.1\n" +
-            "tap MenuView/Inbox\nwait 0.1\nscreen InboxView/Layout");
-
-        string layout = Screens(output, "Layout").Single();
-        string[] rows = layout.Split('\n').Where(l => l.StartsWith("    Message ")).ToArray();
-        Assert.Equal(2, rows.Length);
-        Assert.StartsWith("    Message \"Welcome to iSparkle™! We hope you will enjoy your iSparkle™ lights!", rows[0]);
-        Assert.Equal("    Message \"Tree lights are on sale\"", rows[1]);
-    }
-
-    [Fact]
     public void TutorialStepsThroughEveryStepAndCloses()
     {
         string[] steps = { "Bluetooth", "OnOffLights", "ChangeName", "NewGroup", "EditGroup", "Patterns", "Music", "Voice", "Inbox", "Faq", "About" };
