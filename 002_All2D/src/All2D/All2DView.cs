@@ -56,7 +56,7 @@ namespace All2D
 
 	/// <summary>
 	/// Base of every screen: texts go through _, views are made from the layouts in Views/ and placed under
-	/// their parent, and Delete removes the view.
+	/// their parent, which stays as it is, and Delete removes the view.
 	/// </summary>
 	public class All2DView : MonoBehaviour
 	{

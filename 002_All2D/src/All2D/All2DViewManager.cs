@@ -1,7 +1,7 @@
 namespace All2D
 {
 	/// <summary>
-	/// The view on the object named ViewManager; views opened from the menu are placed under it.
+	/// The view on the object named ViewManager, which holds the menu.
 	/// </summary>
 	public class All2DViewManager : All2DView {
 	}
