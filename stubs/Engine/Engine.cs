@@ -61,8 +61,12 @@ namespace UnityEngine
                 if (time >= r.next - 1e-6 && Object.Alive(r.owner)) { r.next += r.rate; Call(r.owner, r.method); }
             Resume(Ready);
             Resume(c => c.wait is WaitForEndOfFrame && c.frame <= frameCount);
-            foreach (Object o in toDestroy.ToList()) Kill(o);
-            toDestroy.Clear();
+            while (toDestroy.Count > 0)
+            {
+                Object o = toDestroy[0];
+                toDestroy.RemoveAt(0);
+                Kill(o);
+            }
             inFrame = false;
             AfterFrame?.Invoke();
         }
@@ -153,15 +157,10 @@ namespace UnityEngine
             MethodInfo m = Method(c.GetType(), name, args.Length);
             if (m == null) return;
             ParameterInfo[] ps = m.GetParameters();
-            object[] values = ps.Select((p, i) => i < args.Length ? Layout.ConvertArg(args[i], p.ParameterType) : DefaultFor(name, p.ParameterType)).ToArray();
+            object[] values = ps.Select((p, i) => i < args.Length ? Layout.ConvertArg(args[i], p.ParameterType)
+                : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
             try { m.Invoke(c, values); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-        }
-
-        static object DefaultFor(string message, Type t)
-        {
-            if (message.StartsWith("OnApplication")) return true;
-            return t.IsValueType ? Activator.CreateInstance(t) : null;
         }
 
         public static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)

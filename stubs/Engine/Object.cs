@@ -100,8 +100,6 @@ namespace UnityEngine
                 if (c is MonoBehaviour && Alive(c))
                     Engine.Call(c, methodName, value == null ? new object[0] : new[] { value });
         }
-
-        public static GameObject Find(string name) { return Engine.Find(name); }
     }
 
     public class Component : Object
