@@ -29,7 +29,7 @@ namespace UnityEngine
         /// <summary>Builds the scene from the layout file of that name, as the player loads its first scene.</summary>
         public static void LoadScene(string layoutName)
         {
-            foreach (GameObject root in Layout.Build(Layout.Load(layoutName), null))
+            foreach (GameObject root in Layout.Build(Layout.Load(layoutName)))
                 roots.Add(root);
         }
 
@@ -235,7 +235,7 @@ namespace UnityEngine
         {
             if (original is GameObject g && g.template != null)
             {
-                GameObject made = Layout.Build(new List<Layout.Node> { g.template }, null, g.name + "(Clone)")[0];
+                GameObject made = Layout.Build(new List<Layout.Node> { g.template }, g.name + "(Clone)")[0];
                 roots.Add(made);
                 return made;
             }

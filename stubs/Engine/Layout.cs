@@ -97,7 +97,7 @@ namespace UnityEngine
         }
 
         /// <summary>Builds live objects from layout nodes; their Awake and OnEnable run once all of them stand.</summary>
-        public static List<GameObject> Build(List<Node> nodes, Transform parent, string rename = null)
+        public static List<GameObject> Build(List<Node> nodes, string rename = null)
         {
             bool outer = !Engine.building;
             Engine.building = true;
@@ -118,7 +118,7 @@ namespace UnityEngine
 
         static GameObject Create(Node node, List<(Component, List<(string, string)>, Node)> components)
         {
-            GameObject g = node.Include != null ? Build(Load(node.Include), null)[0] : new GameObject(node.Name, false);
+            GameObject g = node.Include != null ? Build(Load(node.Include))[0] : new GameObject(node.Name, false);
             g.name = node.Name;
             g.selfActive = node.Active;
             if (node.Tag != null) g.tag = node.Tag;

@@ -58,14 +58,15 @@ public static class Program
                 else throw new Exception(parts[0] + " is no button or toggle");
                 break;
             case "type":
-                Find(parts[0]).GetComponent<InputField>().text = rest.Substring(parts[0].Length).Trim();
                 InputField input = Find(parts[0]).GetComponent<InputField>();
+                input.text = rest.Substring(parts[0].Length).Trim();
                 input.onEndEdit.Invoke(input.text);
                 break;
             case "slide":
-                if (!Find(parts[0]).activeInHierarchy) throw new Exception(parts[0] + " is hidden");
-                Find(parts[0]).GetComponent<Slider>().value = float.Parse(parts[1], CultureInfo.InvariantCulture);
-                Find(parts[0]).GetComponent<EventTrigger>()?.endDrag.Invoke();
+                GameObject slider = Find(parts[0]);
+                if (!slider.activeInHierarchy) throw new Exception(parts[0] + " is hidden");
+                slider.GetComponent<Slider>().value = float.Parse(parts[1], CultureInfo.InvariantCulture);
+                slider.GetComponent<EventTrigger>()?.endDrag.Invoke();
                 break;
             case "set":
                 string[] member = parts[1].Split('.');
