@@ -9,7 +9,9 @@ public class AppTests
     [Fact]
     public void WrongCodeShowsTheBannerAndKeepsTheGate()
     {
-        string screen = PlayerRun.Run("type LoginView/Input abcd\ntap LoginView/Continue\nwait 1\nscreen Canvas");
+        string screen = PlayerRun.Run("tap MenuView/Patterns\nwait 1\ntype LoginView/Input abcd\ntap LoginView/Continue\nwait 1\nscreen Canvas");
+        Assert.StartsWith("! MenuView/Patterns is under LoginView", screen);
+        Assert.DoesNotContain("DeviceView", screen);
         Assert.Contains("Text \"Wrong password\"", screen);
         Assert.Contains("  LoginView", screen);
         Assert.DoesNotContain("device registered", screen);
@@ -34,7 +36,7 @@ public class AppTests
     public void InboxShowsTheWelcomeThenTheMessagesDeliveredAfterTheGate()
     {
         string prefs = PlayerRun.NewPrefs();
-        PlayerRun.Run("notify Before the code\ntype LoginView/Input ahyi\ntap LoginView/Continue\nnotify Lights sale", prefs);
+        PlayerRun.Run("notify Before the code\n" + PlayerRun.Code + "notify Lights sale", prefs);
         PlayerRun.Run("notify Second start", prefs);
 
         string inbox = PlayerRun.Run("tap MenuView/Inbox\nscreen InboxView/Layout", prefs);

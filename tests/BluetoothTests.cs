@@ -27,7 +27,7 @@ public class BluetoothTests
     public void FirstSightingNamesAndStoresTheLightsAndTheRecheckConnectsThem()
     {
         string prefs = PlayerRun.NewPrefs();
-        string run = PlayerRun.Run(Two + "light Phone-X aa:bb:cc:00:00:03\nwait 1\nscreen " + Rows + "\n" + Count +
+        string run = PlayerRun.Run(PlayerRun.Code + Two + "light Phone-X aa:bb:cc:00:00:03\nwait 1\nscreen " + Rows + "\n" + Count +
             "wait 6\nscreen " + Rows + "\n" + Count, prefs);
         string[] parts = run.Split("Lights\n");
         Assert.Equal(3, parts.Length);
@@ -48,7 +48,7 @@ public class BluetoothTests
     public void TappedRowDisconnectsStaysSoAndConnectsOnTheSecondTap()
     {
         string row = "screen " + Rows + "/0\n", tap = "tap " + Rows + "/0/Check\n";
-        string run = PlayerRun.Run(Two + "wait 7\n" + tap + "wait 1\n" + row + "wait 11\n" + Count + tap + "wait 1\n" + row + Count);
+        string run = PlayerRun.Run(PlayerRun.Code + Two + "wait 7\n" + tap + "wait 1\n" + row + "wait 11\n" + Count + tap + "wait 1\n" + row + Count);
         string[] parts = run.Split("LightItem_new(Clone)\n");
         Assert.Contains("  Check [button]\n    Mark\n  Edit", parts[1]);
         Assert.Contains(Counted(1), parts[1]);
@@ -60,7 +60,7 @@ public class BluetoothTests
     public void AllLightsConnectsEveryTappedOffLightThenGoesOff()
     {
         string all = "tap " + Panel + "/TabLights/AllLights\n", rowsOff = "tap " + Rows + "/0/Check\ntap " + Rows + "/1/Check\n";
-        string run = PlayerRun.Run(Two + "wait 7\n" + rowsOff + "wait 2\n" + all + "wait 2\n" + Count +
+        string run = PlayerRun.Run(PlayerRun.Code + Two + "wait 7\n" + rowsOff + "wait 2\n" + all + "wait 2\n" + Count +
             "screen " + Panel + "/TabLights/AllLights\n" + all + "wait 2.4\n" + Count);
         string[] parts = run.Split("Count ");
         Assert.StartsWith("\"2  lights", parts[1]);
@@ -71,7 +71,7 @@ public class BluetoothTests
     [Fact]
     public void BluetoothOffResetsTheRowsAndOnReconnects()
     {
-        string run = PlayerRun.Run(Two + "wait 7\nbluetooth off\nwait 1\nscreen " + Rows + "\nwait 6\n" + Count +
+        string run = PlayerRun.Run(PlayerRun.Code + Two + "wait 7\nbluetooth off\nwait 1\nscreen " + Rows + "\nwait 6\n" + Count +
             "bluetooth on\nwait 6\n" + Count);
         string[] parts = run.Split("Count ");
         Assert.DoesNotContain("Connected", parts[0]);
@@ -84,7 +84,7 @@ public class BluetoothTests
     public void RenamedLightKeepsItsNameAfterARestart()
     {
         string prefs = PlayerRun.NewPrefs();
-        PlayerRun.Run(Two + "wait 2\ntap " + Rows + "/1/Edit\ntype Canvas/LightsManager/EditLight/Name Porch\n" +
+        PlayerRun.Run(PlayerRun.Code + Two + "wait 2\ntap " + Rows + "/1/Edit\ntype Canvas/LightsManager/EditLight/Name Porch\n" +
             "tap Canvas/LightsManager/EditLight/Save", prefs);
         string again = PlayerRun.Run(Two + "wait 2\nscreen " + Rows, prefs);
         Assert.Contains("Name \"iSparkle 1\"", again);
@@ -96,7 +96,7 @@ public class BluetoothTests
     public void GroupIsMadeConnectedAsOneRenamedAndDeleted()
     {
         string edit = "Canvas/LightsManager/EditGroup", group = "screen " + Groups + "/0\n", connect = "tap " + Groups + "/0/Connect\n";
-        string run = PlayerRun.Run(Two + "wait 6\ntap " + Panel + "/Tabs/GroupsTab\ntap " + Panel + "/TabGroups/NewGroup\n" +
+        string run = PlayerRun.Run(PlayerRun.Code + Two + "wait 6\ntap " + Panel + "/Tabs/GroupsTab\ntap " + Panel + "/TabGroups/NewGroup\n" +
             "tap " + edit + "/Save\nscreen Canvas/Message\n" +
             "tap " + edit + "/Lights/0/Check\ntap " + edit + "/Lights/1/Check\ntype " + edit + "/Name Garden\ntap " + edit + "/Save\n" +
             connect + "wait 2.4\n" + Count + group + connect + "wait 2\n" + Count + group +
@@ -119,7 +119,7 @@ public class BluetoothTests
     public void PatternsScreenSendsPowerPatternsAndBrightness()
     {
         string id = "aa:bb:cc:00:00:01";
-        string run = PlayerRun.Run(Two + "wait 7\ntap Canvas/ViewManager/MenuView/Patterns\nwait 1\n" +
+        string run = PlayerRun.Run(PlayerRun.Code + Two + "wait 7\ntap Canvas/ViewManager/MenuView/Patterns\nwait 1\n" +
             "tap DeviceView/Power/Toggle\ntap DeviceView/Power/Toggle\nwait 1\n" +
             "set DeviceView Device.chosenPattern 4\nsend DeviceView choosePattern\nwait 1\n" +
             "set DeviceView Device.chosenPattern 2\nsend DeviceView choosePattern\nwait 1\nslide DeviceView/Dimmer/Slider 57\nwait 1\n" +
@@ -137,7 +137,7 @@ public class BluetoothTests
     public void TimersAreSentAndStoredAcrossARestart()
     {
         string popup = "DeviceView/TimerPopup/", prefs = PlayerRun.NewPrefs();
-        string run = PlayerRun.Run("light iSparkle-1 aa:bb:cc:00:00:01\nwait 7\ntap Canvas/ViewManager/MenuView/Patterns\nwait 1\n" +
+        string run = PlayerRun.Run(PlayerRun.Code + "light iSparkle-1 aa:bb:cc:00:00:01\nwait 7\ntap Canvas/ViewManager/MenuView/Patterns\nwait 1\n" +
             "tap DeviceView/Timer\ntap " + popup + "Timer1/OnHours\ntap " + popup + "HoursPicker/H07\n" +
             "tap " + popup + "Timer1/OnMinutes\ntap " + popup + "MinutesPicker/M15\ntap " + popup + "Timer1/OffHours\n" +
             "tap " + popup + "HoursPicker/H22\ntap " + popup + "Timer2/Active\ntap " + popup + "Save\nwait 1", prefs);
@@ -151,7 +151,7 @@ public class BluetoothTests
     [Fact]
     public void OnlyNamesWithThePrefixAreTakenAsLights()
     {
-        string run = PlayerRun.Run("light isparkle-3 aa:bb:cc:00:00:03\nlight My-iSparkle aa:bb:cc:00:00:04\nwait 7\n" +
+        string run = PlayerRun.Run(PlayerRun.Code + "light isparkle-3 aa:bb:cc:00:00:03\nlight My-iSparkle aa:bb:cc:00:00:04\nwait 7\n" +
             "tap " + Panel + "/TabLights/AllLights\nwait 1\ntap Canvas/ViewManager/MenuView/Patterns\nwait 1\nscreen " + Rows + "\n" + Count);
         Assert.DoesNotContain(" <- ", run);
         Assert.DoesNotContain("LightItem_new", run);
@@ -162,7 +162,7 @@ public class BluetoothTests
     public void ReplyEndingInNaDisconnectsTheLightAndItIsConnectedAgain()
     {
         string id = "aa:bb:cc:00:00:01", na = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("00NA"));
-        string run = PlayerRun.Run("light iSparkle-1 " + id + "\nwait 7\nsend _LibBluetooth _OnNewData {\"id\":\"" + id +
+        string run = PlayerRun.Run(PlayerRun.Code + "light iSparkle-1 " + id + "\nwait 7\nsend _LibBluetooth _OnNewData {\"id\":\"" + id +
             "\",\"idService\":\"" + Service + "\",\"idCharacteristic\":\"" + Read + "\",\"data\":\"" + na + "\"}\nwait 1\n" +
             "screen " + Rows + "\n" + Count + "wait 5\n" + Count);
         string[] parts = run.Split("Count ");
@@ -176,9 +176,9 @@ public class BluetoothTests
     {
         // Opening the patterns screen queues three commands at once; each goes out only after the
         // light's reply to the one before, which arrives on the next frame.
-        string run = PlayerRun.Run("light iSparkle-1 aa:bb:cc:00:00:01\nwait 7\ntap Canvas/ViewManager/MenuView/Patterns\n" +
+        string run = PlayerRun.Run(PlayerRun.Code + "light iSparkle-1 aa:bb:cc:00:00:01\nwait 7\ntap Canvas/ViewManager/MenuView/Patterns\n" +
             Count + Count + Count);
-        string[] lines = run.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        string[] lines = run.Split('\n', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray(); // after the registration
         Assert.Equal(new[] { "<- 00PT1111001010010", "Count", "<- 01PT0000000000000", "Count", "<- 02PW1", "Count" },
             lines.Select(l => l.StartsWith("Count") ? "Count" : l.Substring(l.IndexOf("<-"))));
     }

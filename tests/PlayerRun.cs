@@ -7,6 +7,9 @@ using System.IO;
 /// </summary>
 public static class PlayerRun
 {
+    /// <summary>What a user types on the first start: an access code that LoginView accepts.</summary>
+    public const string Code = "type LoginView/Input ahyi\ntap LoginView/Continue\n";
+
     public static string NewPrefs()
     {
         return Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".json");

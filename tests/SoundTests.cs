@@ -65,7 +65,7 @@ public class SoundTests
     public void AddSongsPutsTickedSongsInTheCollectionForGood()
     {
         string music = MusicFolder(), prefs = PlayerRun.NewPrefs();
-        string first = PlayerRun.Run(OpenMusic + "screen MusicView/Songs\n" + AddTwoSongs + "screen MusicView/Songs", prefs, music);
+        string first = PlayerRun.Run(PlayerRun.Code + OpenMusic + "screen MusicView/Songs\n" + AddTwoSongs + "screen MusicView/Songs", prefs, music);
         string[] parts = first.Split("\nMusicList\n");
         Assert.Contains("AppSong1", parts[0]);
         Assert.DoesNotContain("Loud Quiet", parts[0]);
@@ -85,7 +85,7 @@ public class SoundTests
     public void SongFadesFollowLoudAndQuietPassagesAndPlayPauseNextPrevious()
     {
         string music = MusicFolder(), prefs = PlayerRun.NewPrefs();
-        PlayerRun.Run(OpenMusic + AddTwoSongs, prefs, music);
+        PlayerRun.Run(PlayerRun.Code + OpenMusic + AddTwoSongs, prefs, music);
         const string mark = "screen SongView/Title\n";
         // The song is loud for 2 s, quiet for 2 s; the parts between marks end 0.15 s before each change.
         string output = PlayerRun.Run(ConnectLight + OpenMusic + "tap MusicView/Songs/3/Open\nwait 1.6\n" + mark
@@ -111,7 +111,7 @@ public class SoundTests
     public void AppSongPlaysInPlaceKeepsLibrarySongsOpenableAndOpensSongView()
     {
         string music = MusicFolder(), prefs = PlayerRun.NewPrefs();
-        string output = PlayerRun.Run(OpenMusic + AddTwoSongs + "tap MusicView/Songs/AppSong1/Play\nscreen MusicView/Songs/AppSong1\n"
+        string output = PlayerRun.Run(PlayerRun.Code + OpenMusic + AddTwoSongs + "tap MusicView/Songs/AppSong1/Play\nscreen MusicView/Songs/AppSong1\n"
             + "tap MusicView/Songs/3/Open\nwait 0.2\nscreen SongView/Title\ntap SongView/Back\n"
             + "tap MusicView/Songs/AppSong1/Title\nwait 0.2\nscreen SongView", prefs, music);
         Assert.Contains("AppSong1\n  Title \"AppSong1\" [button]\n  Art\n  Pause [button]\n", output);
@@ -126,7 +126,7 @@ public class SoundTests
         string mic = Path.Combine(Path.GetTempPath(), "mic-" + Guid.NewGuid().ToString("N") + ".wav");
         WriteWav(mic, 8000, (0.8, 2), (0.02, 3));
         const string mark = "screen MicrophoneView/Listening\n";
-        string output = PlayerRun.Run(ConnectLight + "send ViewManager/MenuView openView MicrophoneView\nwait 1.6\n" + mark
+        string output = PlayerRun.Run(PlayerRun.Code + ConnectLight + "send ViewManager/MenuView openView MicrophoneView\nwait 1.6\n" + mark
             + "wait 0.8\n" + mark + "wait 1.4\n" + mark + "tap MicrophoneView/Back\nwait 1\n", null, null, mic);
         List<List<string>> levels = FadeLevels(output, "Listening ");
         Assert.NotEmpty(levels[0]);

@@ -34,7 +34,7 @@ public class ViewsTests
     [InlineData("UserGuide", "UserGuideView", "Content \"<b>Follow these instructions to use your iSparkle™ lightsets", "")]
     public void MenuEntryOpensItsViewAndBackReturnsToTheClearedMenu(string entry, string view, string startText, string title)
     {
-        string output = PlayerRun.Run(
+        string output = PlayerRun.Run(PlayerRun.Code +
             "tap MenuView/" + entry + "\nwait 0.3\nscreen " + view + "\nscreen Canvas/SideMenu\n" +
             "tap " + view + "/Back\nwait 0.2\nscreen Canvas/ViewManager\nscreen Canvas/SideMenu");
 
@@ -61,7 +61,7 @@ public class ViewsTests
         string prefs = PlayerRun.NewPrefs();
         const string open = "tap MenuView/Devices\ntap SearchBLEDevicesView/CustomPatterns\nwait 0.1\n";
         const string popup = "CustomPatternsView/PopUpNewBehaviour/";
-        string output = PlayerRun.Run(open +
+        string output = PlayerRun.Run(PlayerRun.Code + open +
             "screen Canvas/SideMenu/Title\n" +
             "tap CustomPatternsView/NewPattern\n" +
             "type CustomPatternsView/PopUpNewPattern/PatternName Evening sparkle\n" +
@@ -118,7 +118,7 @@ public class ViewsTests
         for (int i = 0; i < steps.Length - 1; i++)
             script += "tap Canvas/TutorialView/" + steps[i] + "/Next\nscreen Canvas/TutorialView\n";
         script += "tap Canvas/TutorialView/About/Close\nscreen Canvas";
-        string output = PlayerRun.Run(script);
+        string output = PlayerRun.Run(PlayerRun.Code + script);
 
         List<string> shown = Screens(output, "TutorialView");
         Assert.Equal(steps.Length, shown.Count);

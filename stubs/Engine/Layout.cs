@@ -17,7 +17,7 @@ namespace UnityEngine
         public class Node
         {
             public string Name, Tag, Include, File;
-            public bool Active = true;
+            public bool Active = true, Cover;
             public float Height;
             public Vector2 Position;
             public int Line;
@@ -51,6 +51,7 @@ namespace UnityEngine
                 foreach (var (key, value) in tokens.Skip(1).Select(Pair))
                 {
                     if (key == "off") node.Active = false;
+                    else if (key == "cover") node.Cover = true;
                     else if (key == "tag") node.Tag = value;
                     else if (key == "height") node.Height = float.Parse(value, CultureInfo.InvariantCulture);
                     else if (key == "pos") node.Position = (Vector2)Value(value, typeof(Vector2), null);
@@ -121,6 +122,7 @@ namespace UnityEngine
             GameObject g = node.Include != null ? Build(Load(node.Include))[0] : new GameObject(node.Name, false);
             g.name = node.Name;
             g.selfActive = node.Active;
+            g.coversScreen = node.Cover;
             if (node.Tag != null) g.tag = node.Tag;
             var rect = (RectTransform)g.transform;
             rect.rect.height = node.Height;

@@ -39,6 +39,7 @@ namespace UnityEngine
         internal bool selfActive = true;
         internal Layout.Node template; // set on a Resources asset, which is not in the scene
         public string tag = "Untagged";
+        public bool coversScreen; // a full-screen raycast target (a layout's "cover" mark): it catches every touch on what it is drawn over
         public Transform transform { get; private set; }
 
         public GameObject() : this("New Game Object") { }

@@ -49,7 +49,7 @@ public static class Program
                     Print(g, 0);
                 break;
             case "tap":
-                GameObject target = Find(parts[0]);
+                GameObject target = Touch(parts[0]);
                 Button button = target.GetComponent<Button>();
                 Toggle toggle = target.GetComponent<Toggle>();
                 if (!target.activeInHierarchy || button != null && !button.enabled) throw new Exception(parts[0] + " takes no tap now");
@@ -58,24 +58,24 @@ public static class Program
                 else throw new Exception(parts[0] + " is no button or toggle");
                 break;
             case "type":
-                InputField input = Find(parts[0]).GetComponent<InputField>();
+                InputField input = Touch(parts[0]).GetComponent<InputField>();
                 input.text = rest.Substring(parts[0].Length).Trim();
                 input.onEndEdit.Invoke(input.text);
                 break;
             case "slide":
-                GameObject slider = Find(parts[0]);
+                GameObject slider = Touch(parts[0]);
                 if (!slider.activeInHierarchy) throw new Exception(parts[0] + " is hidden");
                 slider.GetComponent<Slider>().value = float.Parse(parts[1], CultureInfo.InvariantCulture);
                 slider.GetComponent<EventTrigger>()?.endDrag.Invoke();
                 break;
             case "set":
                 string[] member = parts[1].Split('.');
-                Component component = Find(parts[0]).GetComponents<Component>().First(c => c.GetType().Name == member[0]);
+                Component component = Touch(parts[0]).GetComponents<Component>().First(c => c.GetType().Name == member[0]);
                 FieldInfo field = component.GetType().GetField(member[1]);
                 field.SetValue(component, Layout.ConvertArg(parts[2], field.FieldType));
                 break;
             case "send":
-                Find(parts[0]).SendMessage(parts[1], parts.Length > 2 ? string.Join(" ", parts.Skip(2)) : null);
+                Touch(parts[0]).SendMessage(parts[1], parts.Length > 2 ? string.Join(" ", parts.Skip(2)) : null);
                 break;
             case "wait":
                 for (double t = 0; t < double.Parse(parts[0], CultureInfo.InvariantCulture) - 1e-9; t += Engine.FrameTime) Engine.Frame();
@@ -103,6 +103,18 @@ public static class Program
             ?? all.LastOrDefault(g => g.name == first && g.activeInHierarchy) ?? all.FirstOrDefault(g => g.name == first)
             ?? throw new Exception("no object " + path);
         return Layout.Find(path, new[] { start });
+    }
+
+    /// <summary>The object a touch at this path reaches: none while an active panel that covers the screen is drawn over
+    /// it (later in the same canvas, the object not inside the panel).</summary>
+    static GameObject Touch(string path)
+    {
+        GameObject target = Find(path);
+        List<GameObject> drawn = Engine.All().ToList();
+        GameObject cover = drawn.Skip(drawn.IndexOf(target) + 1).TakeWhile(g => g.transform.parent != null)
+            .FirstOrDefault(g => g.coversScreen && g.activeInHierarchy);
+        if (cover != null) throw new Exception(path + " is under " + cover.name + ", which covers the screen");
+        return target;
     }
 
     static void Print(GameObject g, int depth)
