@@ -1,4 +1,5 @@
-// Stands in for the phone's Bluetooth LE Java plugin (com.dravoto.libbluetooth.LibBluetooth) and the light sets themselves.
+// Stands in for the phone's Bluetooth LE Java plugin (com.dravoto.libbluetooth.LibBluetooth) and the light sets themselves:
+// every device in range answers as a light set; the app's own name check decides which it connects.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -11,8 +12,6 @@ public class BluetoothPlugin {
 	const string LightService = "6e400001-b5a3-f393-e0a9-e50e24dcca9e";
 	const string ReadCharacteristic = "6e400003-b5a3-f393-e0a9-e50e24dcca9e";
 	const string WriteCharacteristic = "6e400002-b5a3-f393-e0a9-e50e24dcca9e";
-	// What any other device advertises: the Device Information service, with no characteristics.
-	const string OtherService = "0000180a-0000-1000-8000-00805f9b34fb";
 	const string Receiver = "_LibBluetooth";
 
 	static BluetoothPlugin instance;
@@ -97,15 +96,14 @@ public class BluetoothPlugin {
 		id = id.ToLowerInvariant();
 		if (!connected.Contains(id))
 			return;
-		string service = IsLight(id) ? LightService : OtherService;
-		Send("_OnDiscoverServices", Json(new { id, idsService = new[] { service } }));
+		Send("_OnDiscoverServices", Json(new { id, idsService = new[] { LightService } }));
 	}
 
 	public void scanCharacteristics(string id, string idService) {
 		id = id.ToLowerInvariant();
 		if (!connected.Contains(id))
 			return;
-		var characteristics = IsLight(id) && idService.ToLowerInvariant() == LightService
+		var characteristics = idService.ToLowerInvariant() == LightService
 			? new object[] {
 				new { id = ReadCharacteristic, canRead = true, canWrite = false },
 				new { id = WriteCharacteristic, canRead = false, canWrite = true } }
@@ -115,7 +113,7 @@ public class BluetoothPlugin {
 
 	public void writeData(string id, string idService, string idCharacteristic, string base64) {
 		id = id.ToLowerInvariant();
-		if (!connected.Contains(id) || !IsLight(id) || idCharacteristic.ToLowerInvariant() != WriteCharacteristic)
+		if (!connected.Contains(id) || idCharacteristic.ToLowerInvariant() != WriteCharacteristic)
 			return;
 		string command = Encoding.ASCII.GetString(Convert.FromBase64String(base64));
 		Console.WriteLine(id + " <- " + command);
@@ -132,10 +130,6 @@ public class BluetoothPlugin {
 			return;
 		Send("_OnCharacteristicReadReady", Json(new {
 			id, idService = idService.ToLowerInvariant(), idCharacteristic = idCharacteristic.ToLowerInvariant() }));
-	}
-
-	static bool IsLight(string id) {
-		return inRange.TryGetValue(id, out string name) && name.StartsWith("iSparkle");
 	}
 
 	static void Discovered(string id) {
