@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -57,6 +59,16 @@ public class BluetoothTests
     }
 
     [Fact]
+    public void LightResumedInANewSessionAndTappedOffIsNoLongerSavedAsConnected()
+    {
+        string prefs = PlayerRun.NewPrefs(), one = "light iSparkle-1 aa:bb:cc:00:00:01\nwait 7\n";
+        PlayerRun.Run(PlayerRun.Code + one, prefs);
+        PlayerRun.Run(one + "tap " + Rows + "/0/Check\nwait 1", prefs);
+        string saved = JsonDocument.Parse(File.ReadAllText(prefs)).RootElement.GetProperty("Connected").GetString();
+        Assert.Equal("{\"lights\":[]}", saved);
+    }
+
+    [Fact]
     public void AllLightsConnectsEveryTappedOffLightThenGoesOff()
     {
         string all = "tap " + Panel + "/TabLights/AllLights\n", rowsOff = "tap " + Rows + "/0/Check\ntap " + Rows + "/1/Check\n";
@@ -101,6 +113,8 @@ public class BluetoothTests
             "tap " + edit + "/Lights/0/Check\ntap " + edit + "/Lights/1/Check\ntype " + edit + "/Name Garden\ntap " + edit + "/Save\n" +
             connect + "wait 2.4\n" + Count + group + connect + "wait 2\n" + Count + group +
             "tap " + Groups + "/0/Edit\ntype " + edit + "/Name Yard\ntap " + edit + "/Save\n" + group +
+            "tap " + Groups + "/0/Edit\ntap " + edit + "/Delete\ntap Canvas/LightsManager/Confirm/Cancel\n" +
+            "type " + edit + "/Name Lawn\ntap " + edit + "/Save\n" + group +
             "tap " + Groups + "/0/Edit\ntap " + edit + "/Delete\nscreen Canvas/LightsManager/Confirm/Name\n" +
             "tap Canvas/LightsManager/Confirm/Save\nwait 1\nscreen " + Panel + "/TabGroups");
         string[] parts = run.Split("Count ");
@@ -109,8 +123,9 @@ public class BluetoothTests
         Assert.Contains("Name \"Garden\"\n  Connect [button]\n    Icon\n  Open", parts[1]);
         Assert.StartsWith("\"2  lights", parts[2]);
         Assert.Contains("Name \"Garden\"\n  Connect [button]\n    Icon\n    Connected\n", parts[2]);
-        string[] renamed = parts[2].Split("Name \"Yard\"");
-        Assert.Equal(3, renamed.Length); // the row, then the confirm dialog
+        string[] renamed = parts[2].Split("Name \"Lawn\"");
+        Assert.Equal(3, renamed.Length); // the row renamed after a cancelled delete, then the confirm dialog
+        Assert.Contains("Name \"Yard\"", renamed[0]);
         Assert.Contains("NoResults \"No groups found.", renamed[2]);
         Assert.DoesNotContain("Group_Item_new", renamed[2]);
     }

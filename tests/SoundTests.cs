@@ -91,7 +91,8 @@ public class SoundTests
         string output = PlayerRun.Run(ConnectLight + OpenMusic + "tap MusicView/Songs/3/Open\nwait 1.6\n" + mark
             + "wait 0.8\n" + mark + "wait 1\n" + mark + "tap SongView/PlayPause\nwait 0.2\n" + mark + "wait 1\n" + mark
             + "tap SongView/PlayPause\nwait 0.5\n" + mark + "screen SongView\ntap SongView/Next\nwait 0.5\nscreen SongView\n"
-            + "tap SongView/Previous\nwait 0.5\nscreen SongView", prefs, music);
+            + "tap SongView/Previous\nwait 0.5\nscreen SongView\n" + mark + "background on\nbackground off\nwait 0.5\n" + mark
+            + "tap SongView/PlayPause\nwait 0.5\n" + mark, prefs, music);
         List<List<string>> levels = FadeLevels(output, "Title \"");
         Assert.NotEmpty(levels[0]);                         // loud
         Assert.All(levels[0], l => Assert.Equal("10", l));
@@ -99,6 +100,8 @@ public class SoundTests
         Assert.All(levels[2], l => Assert.Equal("00", l));
         Assert.Empty(levels[4]);                            // paused
         Assert.NotEmpty(levels[5]);                         // playing again
+        Assert.Empty(levels[7]);                            // paused while the app was in the background
+        Assert.NotEmpty(levels[8]);                         // playing again
         string[] screens = output.Split("\nSongView\n");
         Assert.Contains("\"<b>Loud Quiet</b>\"", screens[1]);
         Assert.Contains("\"<b>Tune</b>\"", screens[2]);

@@ -719,9 +719,9 @@ public class LightsManager : MonoBehaviour {
       foreach (string l in ld.lights) {
         lights.Add(l);
       }
-      // Appends without checking for duplicates. removeConnected's List.Remove drops only one
-      // copy.
-      lights.Add(id);
+      // Appends only ids not yet saved, since removeConnected's List.Remove drops only one copy.
+      if (!lights.Contains(id))
+        lights.Add(id);
       ld.lights = lights.ToArray();
       save = JsonUtility.ToJson(ld);
       PlayerPrefs.SetString("Connected", save);
@@ -917,10 +917,9 @@ public class LightsManager : MonoBehaviour {
     groupItem.edit.onClick.AddListener(delegate ()
             {
               newGroup = false;
-              // currentGroup holds the prefixed key here, which is what saveGroup's edit branch
-              // looks up. Pressing delete later replaces it with the bare name, which deleteGroup
-              // prefixes itself.
-              currentGroup = groupPrefix + groupItem.name.text;
+              // currentGroup holds the bare name, as pressing delete sets it; saveGroup's edit
+              // branch and deleteGroup add the prefix themselves.
+              currentGroup = groupItem.name.text;
               editGroupLayer.SetActive(true);
               deleteGroupButton.gameObject.SetActive(true);
               groupNameEdit.text = groupItem.name.text;
@@ -945,8 +944,8 @@ public class LightsManager : MonoBehaviour {
                 }
               }
 
-              // Non-member lights are only offered when the group already has at least one light.
-              if (lightsInGroup.Count > 0)
+              // Listed lights that are not members are offered unchecked.
+              if (listed.Count > 0)
               {
                 foreach (string l in listed)
                 {
@@ -1086,7 +1085,7 @@ public class LightsManager : MonoBehaviour {
                     // already listed. This keeps the list free of duplicate entries for one group.
                     if (!saved.Contains(groupPrefix + groupNameEdit.text))
                     {
-                        saved[saved.IndexOf(currentGroup)] = groupPrefix + groupNameEdit.text;
+                        saved[saved.IndexOf(groupPrefix + currentGroup)] = groupPrefix + groupNameEdit.text;
                         groups.groups = saved.ToArray();
                         linght = JsonUtility.ToJson(groups);
                         PlayerPrefs.SetString("Groups", linght);

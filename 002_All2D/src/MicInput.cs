@@ -136,6 +136,7 @@ public class MicInput : All2D.All2DView
     {
         //Turn off the mic when the gameobject is disabled
         StopMicrophone ();
+        _isInitialized = false;
     }
 
     private void OnDestroy ()

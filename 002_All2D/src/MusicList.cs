@@ -149,9 +149,9 @@ public class MusicList : All2D.All2DView
 
         foreach (LibMusic.Song song in songs)
 		{
-			// The format is the last three characters of the path, so "song.MP3" or ".flac" files
-			// are left out; paths shorter than 3 characters throw.
-			string format = song.path.Substring(song.path.Length - 3);
+			// The format is the last three characters of the path in lower case, so "song.MP3" is
+			// kept and ".flac" files are left out; paths shorter than 3 characters throw.
+			string format = song.path.Substring(song.path.Length - 3).ToLower();
 			if (!listedSongs.Contains(song.title))
 			{
 				if (format == "mp3" || format == "wav")

@@ -184,9 +184,9 @@ public class MusicView : All2D.All2DView
 
         foreach (LibMusic.Song song in songs)
 		{
-			// The format is the last three characters of the path; other extensions are skipped
-			// and paths shorter than 3 characters throw.
-			string format = song.path.Substring(song.path.Length - 3);
+			// The format is the last three characters of the path in lower case; other extensions are
+			// skipped and paths shorter than 3 characters throw.
+			string format = song.path.Substring(song.path.Length - 3).ToLower();
 			if (!listedSongs.Contains(song.title))
 			{
 				if (format == "mp3" || format == "wav")

@@ -62,7 +62,8 @@ public class SongView : All2DView {
 	{
 		if (pauseStatus) {
 			
-			LibMusic.Instance.play ();
+			LibMusic.Instance.pause ();
+			if (appMusic) audioSource.Pause ();
 			ready = false;
 			playPauseButton.transform.GetChild (0).gameObject.SetActive (true);
 			playPauseButton.transform.GetChild (1).gameObject.SetActive (false);
@@ -113,6 +114,7 @@ public class SongView : All2DView {
 		yield return www;
 		ready = false;
 		audioSource.clip = www.GetAudioClip ();
+		www.Dispose ();
 		// Update reads sampleDataLength samples into this buffer, so it is sized before playback
 		// starts.
 		clipSampleData = new float[sampleDataLength];

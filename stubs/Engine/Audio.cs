@@ -185,7 +185,7 @@ namespace UnityEngine
 
     /// <summary>Unity's old download class, for file:// addresses: the file is read at once (a coroutine's yield
     /// on it resumes on the next frame). GetAudioClip decodes WAV and MP3.</summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         public readonly string url;
         public readonly string error;
@@ -212,6 +212,9 @@ namespace UnityEngine
             else Debug.LogError(error);
             return new AudioClip { name = Path.GetFileNameWithoutExtension(file ?? url ?? "") };
         }
+
+        /// <summary>The file is read whole by GetAudioClip, so nothing is left open to release.</summary>
+        public void Dispose() { }
     }
 
     /// <summary>

@@ -76,6 +76,13 @@ namespace UnityEngine
             foreach (Component c in Live().ToList()) Call(c, "OnApplicationQuit");
         }
 
+        /// <summary>The app goes to the background (focus lost, then paused) or comes back (unpaused, then focused).</summary>
+        public static void Pause(bool paused)
+        {
+            foreach (string message in paused ? new[] { "OnApplicationFocus", "OnApplicationPause" } : new[] { "OnApplicationPause", "OnApplicationFocus" })
+                foreach (Component c in Live().ToList()) Call(c, message, message == "OnApplicationPause" ? paused : !paused);
+        }
+
         // Behaviours of active objects, in scene order.
         static IEnumerable<Component> Live()
         {

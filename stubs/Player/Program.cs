@@ -86,6 +86,9 @@ public static class Program
             case "bluetooth":
                 BluetoothPlugin.SetBluetooth(parts[0] == "on");
                 break;
+            case "background":
+                Engine.Pause(parts[0] == "on");
+                break;
             case "notify":
                 NotificationService.Deliver(rest);
                 break;
