@@ -73,14 +73,20 @@ namespace UnityEngine
 
         public static void Quit()
         {
-            foreach (Component c in Live().ToList()) Call(c, "OnApplicationQuit");
+            Broadcast("OnApplicationQuit");
         }
 
         /// <summary>The app goes to the background (focus lost, then paused) or comes back (unpaused, then focused).</summary>
         public static void Pause(bool paused)
         {
-            foreach (string message in paused ? new[] { "OnApplicationFocus", "OnApplicationPause" } : new[] { "OnApplicationPause", "OnApplicationFocus" })
-                foreach (Component c in Live().ToList()) Call(c, message, message == "OnApplicationPause" ? paused : !paused);
+            if (paused) { Broadcast("OnApplicationFocus", false); Broadcast("OnApplicationPause", true); }
+            else { Broadcast("OnApplicationPause", false); Broadcast("OnApplicationFocus", true); }
+        }
+
+        // Sends an application message to every live behaviour.
+        static void Broadcast(string message, params object[] args)
+        {
+            foreach (Component c in Live().ToList()) Call(c, message, args);
         }
 
         // Behaviours of active objects, in scene order.
