@@ -94,11 +94,11 @@ public class CustomPatternsView : All2DView {
 		patterns = new Patterns();
 		patternsList = new List<Pattern>();
 
-		string path = PlayerPrefs.GetString ("Patterns");
+		string save = PlayerPrefs.GetString ("Patterns");
 		// With no saved data, patternsList stays an empty list, so the first save writes a
 		// one-pattern array.
-		if (path != null && path != string.Empty) {
-			patterns = JsonUtility.FromJson<Patterns> (path);
+		if (save != null && save != string.Empty) {
+			patterns = JsonUtility.FromJson<Patterns> (save);
 			Debug.Log ("count: " + patterns.patterns.Length);
 
 			foreach (Pattern pattern in patterns.patterns) {

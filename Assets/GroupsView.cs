@@ -20,11 +20,11 @@ public class GroupsView : All2DView {
 		SideMenu.Instance.viewTitle.text = "Groups List";
 		groups = new LightsManager.Groups ();
 
-		string path = PlayerPrefs.GetString ("Groups");
+		string save = PlayerPrefs.GetString ("Groups");
 		// The no-results message only shows when nothing is saved; a stored but empty group list
 		// leaves it hidden.
-		if (path != null && path != string.Empty) {
-			groups = JsonUtility.FromJson<LightsManager.Groups> (path);
+		if (save != null && save != string.Empty) {
+			groups = JsonUtility.FromJson<LightsManager.Groups> (save);
 		} else {
 			noResults.SetActive (true);
 		}

@@ -18,9 +18,9 @@ public class InboxView : All2D.All2DView {
 
         // The welcome item is always created before the stored messages, so it stays at the top of
         // the layout.
-        GameObject environmentObject = (GameObject)Instantiate(Resources.Load("Items/InboxItem"));
-        environmentObject.transform.SetParent(layout, false);
-        environmentObject.GetComponent<InboxItem> ().message.text = _ ("Welcome to iSparkle™! We hope you will enjoy your iSparkle™ lights! Included are a Tutorial, FAQ and User Guide that should answer all your questions about your iSparkle™ lights. If you still cannot find what you need, please visit us at iSparklelight.com for more info.");
+        GameObject welcomeItem = (GameObject)Instantiate(Resources.Load("Items/InboxItem"));
+        welcomeItem.transform.SetParent(layout, false);
+        welcomeItem.GetComponent<InboxItem> ().message.text = _ ("Welcome to iSparkle™! We hope you will enjoy your iSparkle™ lights! Included are a Tutorial, FAQ and User Guide that should answer all your questions about your iSparkle™ lights. If you still cannot find what you need, please visit us at iSparklelight.com for more info.");
 
         // "empty" is the fallback when the key is missing, so it stands for "no messages stored".
         string messages=PlayerPrefs.GetString("Messages", "empty");

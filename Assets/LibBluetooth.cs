@@ -156,20 +156,20 @@ public class LibBluetooth : MonoBehaviour {
 			if (busy == false && commands.Count > 0) {
 				busy = true;
 				print ("send: " + commands.Peek ());
-				string ss = string.Empty;
+				string sequence = string.Empty;
 				Debug.Log ("LB_P_cont_" + cont);
 				// Each queued command is prefixed with a two-digit sequence number, zero-padded
 				// below 10, so cont 7 sends "07" and cont 42 sends "42".
 				if (cont < 10) {
 					Debug.Log ("LB_P_cont_if" + cont);
-					ss = "0" + cont.ToString ();
+					sequence = "0" + cont.ToString ();
 				} else {
 					Debug.Log ("LB_P_cont_else" + cont);
-					ss = cont.ToString ();
+					sequence = cont.ToString ();
 				}
 				// Dequeues the command being sent; the string overload of writeData only enqueues,
 				// while this byte overload sends straight to the plugin.
-				writeData (service, characteristic, Encoding.ASCII.GetBytes (ss + commands.Dequeue ()));
+				writeData (service, characteristic, Encoding.ASCII.GetBytes (sequence + commands.Dequeue ()));
 				cont += 1;
 				// The sequence wraps from 99 back to 0, keeping the prefix at exactly two ASCII
 				// digits.

@@ -147,11 +147,11 @@ public class LibMusic : MonoBehaviour
     /// <summary>
     /// The parameter carries the error text from the plugin and is passed to listeners unchanged.
     /// </summary>
-    void _OnError(string volume)
+    void _OnError(string error)
     {
         if (onError != null)
         {
-            onError(volume);
+            onError(error);
         }
     }
 

@@ -829,15 +829,15 @@ public class LightsManager : MonoBehaviour {
 
         List<string> lightsInGroup = new List<string>();
         lightsInGroup = loadGroupLights(name[1]);
-        int cle = 0;
+        int connectedCount = 0;
 
         foreach (string id in lightsInGroup) {
           if (connected.Contains(id))
-            cle++;
+            connectedCount++;
         }
         // Counts the group as fully connected when every member is in connected. An empty group
         // also matches, because 0 == 0.
-        if(cle == lightsInGroup.Count)
+        if(connectedCount == lightsInGroup.Count)
         {
           l.GetComponent<GroupItem_new>().connect.transform.GetChild(1).gameObject.SetActive(true);
         }
@@ -1042,14 +1042,14 @@ public class LightsManager : MonoBehaviour {
       }
 
       g.lights = l.ToArray();
-      string linght = JsonUtility.ToJson(g);
-      PlayerPrefs.SetString(groupPrefix + groupNameEdit.text, linght);
+      string json = JsonUtility.ToJson(g);
+      PlayerPrefs.SetString(groupPrefix + groupNameEdit.text, json);
       List<string> saved = loadGroups();
       Groups groups = new Groups();
       saved.Add(groupPrefix + groupNameEdit.text);
       groups.groups = saved.ToArray();
-      linght = JsonUtility.ToJson(groups);
-      PlayerPrefs.SetString("Groups", linght);
+      json = JsonUtility.ToJson(groups);
+      PlayerPrefs.SetString("Groups", json);
 
       editGroupLayer.SetActive(false);
       loadGroupsTab();
@@ -1070,7 +1070,7 @@ public class LightsManager : MonoBehaviour {
                         }
                     }
                     g.lights = l.ToArray();
-                    string linght = JsonUtility.ToJson(g);
+                    string json = JsonUtility.ToJson(g);
                     // Rename: if no group exists yet under the new name, the old key is deleted
                     // before the new one is written. Saving under the unchanged name just
                     // overwrites the key.
@@ -1078,7 +1078,7 @@ public class LightsManager : MonoBehaviour {
                     {
                         PlayerPrefs.DeleteKey(groupPrefix + currentGroup);
                     }
-                    PlayerPrefs.SetString(groupPrefix + groupNameEdit.text, linght);
+                    PlayerPrefs.SetString(groupPrefix + groupNameEdit.text, json);
                     List<string> saved = loadGroups();
                     Groups groups = new Groups();
                     // The list entry at currentGroup is replaced only when the new key is not
@@ -1087,8 +1087,8 @@ public class LightsManager : MonoBehaviour {
                     {
                         saved[saved.IndexOf(groupPrefix + currentGroup)] = groupPrefix + groupNameEdit.text;
                         groups.groups = saved.ToArray();
-                        linght = JsonUtility.ToJson(groups);
-                        PlayerPrefs.SetString("Groups", linght);
+                        json = JsonUtility.ToJson(groups);
+                        PlayerPrefs.SetString("Groups", json);
                     }
                     editGroupLayer.SetActive(false);
                     loadGroupsTab();

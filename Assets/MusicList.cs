@@ -41,7 +41,7 @@ public class MusicList : All2D.All2DView
 	void OnDestroy ()
 	{
 		// Unsubscribes so the shared LibMusic event does not call this view after it is destroyed.
-		LibMusic.Instance.onGetSongs -= LibMusic_Instance_onGetSongs1;
+		LibMusic.Instance.onGetSongs -= LibMusic_Instance_onGetSongs;
         LightsManager.Instance.setPattern();
     }
 
@@ -115,7 +115,7 @@ public class MusicList : All2D.All2DView
         selectedSongs = new List<string>();
 
         // Subscribes before requesting songs so the first result arrives at the handler.
-        LibMusic.Instance.onGetSongs += LibMusic_Instance_onGetSongs1;
+        LibMusic.Instance.onGetSongs += LibMusic_Instance_onGetSongs;
 		SideMenu.Instance.viewTitle.text = _ ("Library Music");
         SideMenu.Instance.loader.SetActive(true);
         LibMusic.Instance.getSongs();					        
@@ -126,7 +126,7 @@ public class MusicList : All2D.All2DView
 
         LibMusic.Instance.getSongs();
     }
-	private void LibMusic_Instance_onGetSongs1(LibMusic.Song[] songs)
+	private void LibMusic_Instance_onGetSongs(LibMusic.Song[] songs)
 	{
 		int i = 0;
 		foreach (LibMusic.Song song in songs)
@@ -156,13 +156,13 @@ public class MusicList : All2D.All2DView
 			{
 				if (format == "mp3" || format == "wav")
 				{
-                    GameObject environmentObject = (GameObject)Instantiate(Resources.Load("Items/MusicItem2"));
-                    environmentObject.transform.SetParent(layout.transform, false);
-                    environmentObject.GetComponent<MusicItem>().title.text = "<b>" + song.title + "</b>\n" + song.artist;
+                    GameObject songItem = (GameObject)Instantiate(Resources.Load("Items/MusicItem2"));
+                    songItem.transform.SetParent(layout.transform, false);
+                    songItem.GetComponent<MusicItem>().title.text = "<b>" + song.title + "</b>\n" + song.artist;
                         
 					// Each row gets its own toggle listener that adds or removes its title from
 					// selectedSongs.
-					ToggleHandler (environmentObject, cont, song.title);
+					ToggleHandler (songItem, cont, song.title);
 					listedSongs.Add(song.title);
 					cont++;
 					continue;
@@ -183,12 +183,12 @@ public class MusicList : All2D.All2DView
 			b.transform.GetChild (3).GetComponent<Button> ().onClick.AddListener (() => {
 				if (b.GetComponent<Toggle> ()) {
 					try {
-						var a = b.GetComponent<Toggle>();
-						if (!a.isOn) {
-							a.isOn = true;
+						var toggle = b.GetComponent<Toggle>();
+						if (!toggle.isOn) {
+							toggle.isOn = true;
 							selectedSongs.Add (Stitle);
 						} else {
-							a.isOn = false;
+							toggle.isOn = false;
 							selectedSongs.Remove(Stitle);
 						}
 					} catch (Exception) {

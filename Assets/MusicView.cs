@@ -180,7 +180,7 @@ public class MusicView : All2D.All2DView
         string s = PlayerPrefs.GetString("ISparkleSongsCollection");
         // Splitting "A=^+B=^+" gives "A", "B" and a trailing empty entry; a song is shown only
         // when its title matches an entry exactly.
-        List<string> m = s.Split(new string[] { "=^+" }, StringSplitOptions.None).ToList();
+        List<string> collection = s.Split(new string[] { "=^+" }, StringSplitOptions.None).ToList();
 
         foreach (LibMusic.Song song in songs)
 		{
@@ -191,14 +191,14 @@ public class MusicView : All2D.All2DView
 			{
 				if (format == "mp3" || format == "wav")
 				{
-                    if (m.Contains(song.title))
+                    if (collection.Contains(song.title))
                     {
-                        GameObject environmentObject = (GameObject)Instantiate(Resources.Load("Items/MusicItem"));
-                        environmentObject.transform.SetParent(layout.transform, false);
-                        environmentObject.GetComponent<MusicItem>().title.text = "<b>" + song.title + "</b>\n" + song.artist;
+                        GameObject songItem = (GameObject)Instantiate(Resources.Load("Items/MusicItem"));
+                        songItem.transform.SetParent(layout.transform, false);
+                        songItem.GetComponent<MusicItem>().title.text = "<b>" + song.title + "</b>\n" + song.artist;
                         // cont is captured by value, so each row opens SongView at its own index
                         // into songsList.
-                        clickHandler(environmentObject, cont);
+                        clickHandler(songItem, cont);
 						listedSongs.Add(song.title);
 						cont++;
 						continue;
@@ -223,15 +223,15 @@ public class MusicView : All2D.All2DView
                 {
                     try
                     {
-                        var a = b.GetComponent<Toggle>();
-                        if (!a.isOn)
+                        var toggle = b.GetComponent<Toggle>();
+                        if (!toggle.isOn)
                         {
-                            a.isOn = true;
+                            toggle.isOn = true;
                             selectedSongs.Add(Stitle);
                         }
                         else
                         {
-                            a.isOn = false;
+                            toggle.isOn = false;
                             selectedSongs.Remove(Stitle);
                         }
                     }
