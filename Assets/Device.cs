@@ -379,7 +379,6 @@ public class Device : All2DView {
 	/// are left as they are.
 	/// </summary>
 	private string intToLeadingZerosString(int number, int lengthString) {
-		string str = number.ToString();
-		return str.PadLeft(lengthString, '0');
+		return number.ToString().PadLeft(lengthString, '0');
 	}
 }

@@ -156,7 +156,7 @@ public class LibBluetooth : MonoBehaviour {
 			if (busy == false && commands.Count > 0) {
 				busy = true;
 				print ("send: " + commands.Peek ());
-				string sequence = string.Empty;
+				string sequence;
 				Debug.Log ("LB_P_cont_" + cont);
 				// Each queued command is prefixed with a two-digit sequence number, zero-padded
 				// below 10, so cont 7 sends "07" and cont 42 sends "42".

@@ -602,8 +602,7 @@ public class LightsManager : MonoBehaviour {
       if (item.GetComponent<LightItem_new>() != null) {
         if (item.GetComponent<LightItem_new>().id == id)
         {
-          l = item.GetComponent<LightItem_new>();
-          return l;
+          return item.GetComponent<LightItem_new>();
         }
       }
     }
@@ -811,8 +810,7 @@ public class LightsManager : MonoBehaviour {
   }
 
   void loadGroupsTab() {
-    List<string> saved = new List<string>();
-    saved = loadGroups();
+    List<string> saved = loadGroups();
 
     cleanLayout(groupsLayout);
 
@@ -827,8 +825,7 @@ public class LightsManager : MonoBehaviour {
         l.GetComponent<GroupItem_new>().name.text = name[1];
 
 
-        List<string> lightsInGroup = new List<string>();
-        lightsInGroup = loadGroupLights(name[1]);
+        List<string> lightsInGroup = loadGroupLights(name[1]);
         int connectedCount = 0;
 
         foreach (string id in lightsInGroup) {
@@ -867,8 +864,7 @@ public class LightsManager : MonoBehaviour {
                     groupItem.lightsLayout.gameObject.SetActive(true);
 
                     cleanLayout(groupItem.lightsLayout);
-                    List<string> lightsInGroup = new List<string>();
-                    lightsInGroup = loadGroupLights(groupItem.name.text);
+                    List<string> lightsInGroup = loadGroupLights(groupItem.name.text);
                     foreach (string light in lightsInGroup) {
                         GameObject l = Instantiate(Resources.Load("Items/LightItem_group")) as GameObject;
                         l.transform.SetParent(groupItem.lightsLayout.transform, false);
@@ -925,8 +921,7 @@ public class LightsManager : MonoBehaviour {
               groupNameEdit.text = groupItem.name.text;
 
               cleanLayout(lightsEditGroupLayout);
-              List<string> lightsInGroup = new List<string>();
-              lightsInGroup = loadGroupLights(groupItem.name.text);
+              List<string> lightsInGroup = loadGroupLights(groupItem.name.text);
 
               if (lightsInGroup.Count > 0)
               {
@@ -1100,8 +1095,7 @@ public class LightsManager : MonoBehaviour {
   void clickHandlerConnectToGroup(GroupItem_new groupItem) {
     groupItem.connect.onClick.AddListener(delegate ()
             {
-              List<string> lightsInGroup = new List<string>();
-              lightsInGroup = loadGroupLights(groupItem.name.text);
+              List<string> lightsInGroup = loadGroupLights(groupItem.name.text);
               groupItem.connect.transform.GetChild(2).gameObject.SetActive(true);
               groupItem.connect.enabled = false;
 
@@ -1373,8 +1367,7 @@ public class LightsManager : MonoBehaviour {
   {
       // PadLeft only adds zeros. A number with more digits than lengthString is kept whole, which
       // would make the command longer than 15 characters; the caps in sendPattern prevent that.
-      string zeroedString = number.ToString();
-      return zeroedString.PadLeft(lengthString, '0');
+      return number.ToString().PadLeft(lengthString, '0');
   }
 
     public GameObject m_restartPopUp;

@@ -210,7 +210,7 @@ public class MusicList : All2D.All2DView
 		b.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(() =>
 		{
 			var view = CreateView("SongView", this, true);
-			(view).GetComponent<SongView>().LoadData(songsList, cont);
+			view.GetComponent<SongView>().LoadData(songsList, cont);
 			print ("MV_cont value for click handler "+cont);
 		});
 	}
@@ -231,8 +231,7 @@ public class MusicList : All2D.All2DView
         // stores "A=^+B=^+"; appending again does not check whether a title is already stored.
         foreach (var item in selectedSongs)
         {
-            var newsong = item + "=^+";
-            PlayerPrefs.SetString("ISparkleSongsCollection", PlayerPrefs.GetString("ISparkleSongsCollection") + newsong);
+            PlayerPrefs.SetString("ISparkleSongsCollection", PlayerPrefs.GetString("ISparkleSongsCollection") + item + "=^+");
         }
 
         // Hands the picks to MusicView, and ListDone makes MusicView reload its list on its next

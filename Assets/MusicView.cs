@@ -261,7 +261,7 @@ public class MusicView : All2D.All2DView
 		b.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(() =>
 		{
 			var view = CreateView("SongView", this, true);
-			(view).GetComponent<SongView>().LoadData(songsList, cont);
+			view.GetComponent<SongView>().LoadData(songsList, cont);
             print ("MV_cont value for click handler "+cont);
 		});
 	}
